@@ -107,7 +107,7 @@ namespace OBD1Monitor
             // 
             ListBox1.Location = new Point(12, 48);
             ListBox1.Name = "ListBox1";
-            ListBox1.Size = new Size(360, 536);
+            ListBox1.Size = new Size(360, 600);
             ListBox1.TabIndex = 3;
             // 
             // Button3
@@ -156,7 +156,7 @@ namespace OBD1Monitor
             // 
             AutoScaleDimensions = new SizeF(8.0f, 16.0f);
             AutoScaleMode = AutoScaleMode.Font;
-            ClientSize = new Size(780, 596);
+            ClientSize = new Size(780, 660);
             Controls.Add(ComboBox1);
             Controls.Add(Button1);
             Controls.Add(Button2);
