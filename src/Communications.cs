@@ -23,7 +23,7 @@ namespace OBD1Monitor
                 if (MyProject.Forms.OBD1Monitor.outgoing_command_waiting == 1)
                 {
                     MyProject.Forms.OBD1Monitor.multiple_bytes++;
-                    if ((long)MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes >= (long)(MyProject.Forms.OBD1Monitor.multiple_bytes - 1))
+                    if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes >= MyProject.Forms.OBD1Monitor.multiple_bytes - 1)
                     {
                         MyProject.Forms.OBD1Monitor.SerialIndex--;
                     }
@@ -35,75 +35,75 @@ namespace OBD1Monitor
                     switch (MyProject.Forms.OBD1Monitor.multiple_bytes)
                     {
                         case 1:
-                            MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_type)));
+                            MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_type)));
                             return;
                         case 2:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 0)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[1])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[1])));
                                 return;
                             }
                             return;
                         case 3:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 1)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[2])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[2])));
                                 return;
                             }
                             return;
                         case 4:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 2)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[3])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[3])));
                                 return;
                             }
                             return;
                         case 5:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 3)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[4])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[4])));
                                 return;
                             }
                             return;
                         case 6:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 4)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[5])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[5])));
                                 return;
                             }
                             return;
                         case 7:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 5)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[6])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[6])));
                                 return;
                             }
                             return;
                         case 8:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 6)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[7])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[7])));
                                 return;
                             }
                             return;
                         case 9:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 7)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[8])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[8])));
                                 return;
                             }
                             return;
                         case 10:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 8)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[9])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[9])));
                                 return;
                             }
                             return;
                         case 11:
                             if (MyProject.Forms.OBD1Monitor.outgoing_command_num_bytes > 9)
                             {
-                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr((int)MyProject.Forms.OBD1Monitor.outgoing_command_bytes[10])));
+                                MyProject.Forms.OBD1Monitor.SerialPort1.Write(Conversions.ToString(Strings.Chr(MyProject.Forms.OBD1Monitor.outgoing_command_bytes[10])));
                             }
                             break;
                         default:
@@ -359,7 +359,7 @@ namespace OBD1Monitor
                             default:
                                 if (MyProject.Forms.OBD1Monitor.multiple_bytes > 2)
                                 {
-                                    if (MyProject.Forms.OBD1Monitor.multiple_bytes != (long)(MyProject.Forms.OBD1Monitor.NumberConfigParameters * 3))
+                                    if (MyProject.Forms.OBD1Monitor.multiple_bytes != MyProject.Forms.OBD1Monitor.NumberConfigParameters * 3)
                                     {
                                         MyProject.Forms.OBD1Monitor.SerialIndex--;
                                     }
